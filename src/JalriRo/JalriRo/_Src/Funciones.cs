@@ -126,11 +126,10 @@ namespace JalriRo
             }
         }
         public bool cargarLlave(){
-            Hashtable parametrosenLlave = parametrosTransaccion;
             exito = "";error="";
             try
             {
-                pinpadsegura.updateMasterKey(parametrosenLlave);
+                pinpadsegura.updateMasterKey(parametrosTransaccion);
                 return true;
             }
            catch( Banorte.BanorteException bex){
@@ -154,8 +153,7 @@ namespace JalriRo
             error = "";
             try
             {
-                string val = (string)SalidaTransaccion[nombre];
-                return val;
+                return (string)SalidaTransaccion[nombre];
             }
             catch (Banorte.BanorteException bex)
             {
@@ -197,13 +195,12 @@ namespace JalriRo
         /// una falla a lo largo del procedimiento</returns>
         public bool procesarTransacction()
         {
-            Hashtable parametrosEntrada = parametrosTransaccion;
             Hashtable parametrosSalida = new Hashtable();
             exito = "";
             error = "";
             try
             {
-                pinpad.processTransaction(parametrosEntrada, parametrosSalida);
+                pinpad.processTransaction(parametrosTransaccion, parametrosSalida);
                 SalidaTransaccion = parametrosSalida;
                 string RESPONSE = (string)parametrosSalida["RESULTADO_PAYW"];
                 string mensajeExito; string mensaje;
